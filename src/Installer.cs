@@ -16,7 +16,7 @@ internal static class Installer {
     private static readonly string[] KeepIfExists = new[] { "config/script-opts/obvotro.conf" };
 
     public static void Run(string dir, bool autostart, bool desktopLink, Action<int, string> progress) {
-        dir = Path.GetFullPath(dir).TrimEnd('\\');
+        dir = Path.GetFullPath(dir).TrimEnd(Path.DirectorySeparatorChar);
 
         Report(progress, 0, "ObvoTro wird beendet …");
         StopPlayer(dir);
@@ -31,9 +31,9 @@ internal static class Installer {
 
             foreach (ZipArchiveEntry e in zip.Entries) {
                 string rel = e.FullName.Replace('\\', '/');
-                string target = Path.GetFullPath(Path.Combine(dir, rel.Replace('/', '\\')));
+                string target = Path.GetFullPath(Path.Combine(dir, rel.Replace('/', Path.DirectorySeparatorChar)));
                 // Schutz gegen Pfadtricks: nichts darf außerhalb des Ordners entstehen
-                if (!target.StartsWith(dir + "\\", StringComparison.OrdinalIgnoreCase)) continue;
+                if (!target.StartsWith(dir + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase)) continue;
 
                 if (rel.EndsWith("/")) {
                     Directory.CreateDirectory(target);
@@ -123,6 +123,7 @@ internal static class Installer {
 
     // Verknüpfung ohne PowerShell-Textinterpolation (Pfade brechen die sonst am ')'-Zeichen).
     private static void CreateShortcut(string lnkPath, string target, string workDir) {
+        if (Environment.OSVersion.Platform != PlatformID.Win32NT) return; // Verknüpfungen (.lnk) gibt es nur unter Windows
         Type t = Type.GetTypeFromProgID("WScript.Shell");
         object shell = Activator.CreateInstance(t);
         try {
