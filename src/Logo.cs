@@ -2,14 +2,14 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 
 internal static class Logo {
-    public static void Draw(Graphics g, float cx, float cy, float S) {
+    public static void Draw(Graphics g, float cx, float cy, float scale) {
         GraphicsState st = g.Save();
         g.SmoothingMode = SmoothingMode.AntiAlias;
 
-        float x0 = cx - 54f * S;
-        float y0 = cy - 19f * S;
+        float x0 = cx - 54f * scale;
+        float y0 = cy - 19f * scale;
         g.TranslateTransform(x0, y0);
-        g.ScaleTransform(S, S);
+        g.ScaleTransform(scale, scale);
 
         using (Pen white = RoundPen(Brushes.White, 3.5f)) {
             // 'C' aus vier Bezier-Segmenten
@@ -40,12 +40,12 @@ internal static class Logo {
 
         // 'Labs' - licht, halbtransparent
         g.Restore(st);
-        using (Font f = new Font("Segoe UI Light", 13f * S, GraphicsUnit.Pixel))
+        using (Font f = new Font("Segoe UI Light", 13f * scale, GraphicsUnit.Pixel))
         using (SolidBrush b = new SolidBrush(Color.FromArgb(0x66, 255, 255, 255))) {
             float em = f.Size * f.FontFamily.GetCellAscent(FontStyle.Regular)
                      / f.FontFamily.GetEmHeight(FontStyle.Regular);
             g.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAlias;
-            g.DrawString("Labs", f, b, x0 + 80f * S - f.Size * 0.1f, y0 + 30f * S - em, StringFormat.GenericTypographic);
+            g.DrawString("Labs", f, b, x0 + 80f * scale - f.Size * 0.1f, y0 + 30f * scale - em, StringFormat.GenericTypographic);
         }
     }
 
