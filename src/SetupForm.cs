@@ -6,7 +6,7 @@ using System.Windows.Forms;
 
 internal class SetupForm : Form {
     private bool finished;
-    private readonly float k; // Skalierung relativ zu 96 dpi
+    private readonly float scale; // Skalierung relativ zu 96 dpi
 
     private readonly TextBox dirBox = new TextBox();
     private readonly Button browseBtn = new Button();
@@ -30,9 +30,9 @@ internal class SetupForm : Form {
         StartPosition = FormStartPosition.CenterScreen;
         BackColor = Bg;
         ForeColor = Color.White;
-        k = ScaleFactor();
+        scale = ScaleFactor();
 
-        // Keine automatische WinForms-Skalierung: Schriften und Groessen werden selbst mit k skaliert.
+        // Keine automatische WinForms-Skalierung: Schriften und Groessen werden selbst mit scale skaliert.
         Font = F("Segoe UI", 10f);
         AutoScaleMode = AutoScaleMode.None;
         ClientSize = new Size(620, 500);
@@ -90,13 +90,13 @@ internal class SetupForm : Form {
         secondBtn.Click += SecondClick;
         Controls.Add(secondBtn);
 
-        // Alle Groessen oben gelten fuer 96 dpi und werden hier mit k skaliert.
-        Scale(new SizeF(k, k));
+        // Alle Groessen oben gelten fuer 96 dpi und werden hier mit scale skaliert.
+        Scale(new SizeF(scale, scale));
     }
 
     private Font F(string name, float pt) {
-        // Punkt in Pixel umrechnen, dann mit k skalieren
-        return new Font(name, pt * 96f / 72f * k, GraphicsUnit.Pixel);
+        // Punkt in Pixel umrechnen, dann mit scale skalieren
+        return new Font(name, pt * 96f / 72f * scale, GraphicsUnit.Pixel);
     }
 
     private float ScaleFactor() {
@@ -113,7 +113,7 @@ internal class SetupForm : Form {
 
     protected override void OnPaint(PaintEventArgs e) {
         base.OnPaint(e);
-        Logo.Draw(e.Graphics, ClientSize.Width / 2f, 86f * k, 3f * k);
+        Logo.Draw(e.Graphics, ClientSize.Width / 2f, 86f * scale, 3f * scale);
     }
 
     private void AddLabel(string text, Font font, Color color, int x, int y, int w, int h, ContentAlignment align) {
@@ -161,7 +161,7 @@ internal class SetupForm : Form {
         foreach (Control c in new Control[] { dirBox, browseBtn, autostartBox, desktopBox, mainBtn, secondBtn })
             c.Enabled = false;
         bar.Visible = true;
-        status.Top = (int)(418 * k);
+        status.Top = (int)(418 * scale);
         Thread worker = new Thread(delegate() {
             try {
                 Installer.Run(dir, autostart, desktop, delegate(int pct, string text) {
@@ -185,14 +185,14 @@ internal class SetupForm : Form {
         mainBtn.Enabled = true;
         secondBtn.Text = "Videoordner öffnen";
         secondBtn.Enabled = true;
-        secondBtn.SetBounds((int)(240 * k), (int)(446 * k), (int)(170 * k), (int)(36 * k));
+        secondBtn.SetBounds((int)(240 * scale), (int)(446 * scale), (int)(170 * scale), (int)(36 * scale));
         startBox.Enabled = true;
         mainBtn.Focus();
     }
 
     private void Failed(Exception ex) {
         bar.Visible = false;
-        status.Top = (int)(402 * k);
+        status.Top = (int)(402 * scale);
         status.ForeColor = Color.FromArgb(0xFF, 0x78, 0x78);
         status.Text = "Installation fehlgeschlagen: " + ex.Message;
         foreach (Control c in new Control[] { dirBox, browseBtn, autostartBox, desktopBox, mainBtn, secondBtn })
