@@ -33,18 +33,18 @@ internal class SetupForm : Form {
         scale = ScaleFactor();
 
         // Keine automatische WinForms-Skalierung: Schriften und Groessen werden selbst mit scale skaliert.
-        Font = F("Segoe UI", 10f);
+        Font = ScaledFont("Segoe UI", 10f);
         AutoScaleMode = AutoScaleMode.None;
         ClientSize = new Size(620, 500);
         DoubleBuffered = true;
         try { Icon = Icon.ExtractAssociatedIcon(Application.ExecutablePath); } catch { }
 
-        AddLabel("ObvoTro", F("Segoe UI Semibold", 20f), Color.White,
+        AddLabel("ObvoTro", ScaledFont("Segoe UI Semibold", 20f), Color.White,
             0, 150, 620, 44, ContentAlignment.MiddleCenter);
         AddLabel("Videoplayer für Displaystelen  ·  www.vendor.example", Font, Muted,
             0, 194, 620, 24, ContentAlignment.MiddleCenter);
 
-        AddLabel("Installationsordner", F("Segoe UI", 9f), Muted,
+        AddLabel("Installationsordner", ScaledFont("Segoe UI", 9f), Muted,
             40, 240, 300, 20, ContentAlignment.MiddleLeft);
         dirBox.SetBounds(40, 262, 430, 28);
         dirBox.Text = dir;
@@ -79,7 +79,7 @@ internal class SetupForm : Form {
 
         StyleButton(mainBtn, "Installieren", Accent);
         mainBtn.SetBounds(420, 446, 160, 36);
-        mainBtn.Font = F("Segoe UI Semibold", 10.5f);
+        mainBtn.Font = ScaledFont("Segoe UI Semibold", 10.5f);
         mainBtn.Click += MainClick;
         Controls.Add(mainBtn);
         AcceptButton = mainBtn;
@@ -94,7 +94,7 @@ internal class SetupForm : Form {
         Scale(new SizeF(scale, scale));
     }
 
-    private Font F(string name, float pt) {
+    private Font ScaledFont(string name, float pt) {
         // Punkt in Pixel umrechnen, dann mit scale skalieren
         return new Font(name, pt * 96f / 72f * scale, GraphicsUnit.Pixel);
     }
